@@ -4,11 +4,11 @@ namespace Lannera.Afx.ComponentModel {
     using System.Data;
     using System.Data.Entity;
     using System.Data.Entity.Infrastructure;
-    using System.Data.Metadata.Edm;
+    using System.Data.Entity.Core.Metadata.Edm;
     using System.Linq;
     using System.Linq.Expressions;
     using System.Diagnostics;
-    using System.Data.Objects;
+    using System.Data.Entity.Core.Objects;
 
     public abstract class Database<TContext> : IDisposable
         where TContext : DbContext, new()
