@@ -128,7 +128,7 @@ namespace Lannera.Afx.Security
 
             var password = Membership.GeneratePassword(MinRequiredPasswordLength, MinRequiredNonAlphanumericCharacters);
             var salt = SecurePassword.CreateSalt();
-            Execute(cmd => cmd.ExecuteNonQuery(), PrSetPassword, "@UserName", userName, "@PasswordSalt", salt, "@PasswordHash", SecurePassword.Hash(SecurePassword.Hash(password), salt));
+            Execute(cmd => SqlUtilities.ExecuteNonQuery(cmd), PrSetPassword, "@UserName", userName, "@PasswordSalt", salt, "@PasswordHash", SecurePassword.Hash(SecurePassword.Hash(password), salt));
             return password;
         }
 

@@ -1,0 +1,14 @@
+#!/bin/bash
+# Builds everything and runs all the tests, with MariaDB, the SQL Server stand-in and the example site
+# started for the run and stopped again afterwards.
+set -u
+REPO="$(cd "$(dirname "$0")/.." && pwd)"
+cd "$REPO"
+export MONO_EVENTLOG_TYPE="local:$REPO/.run/eventlog"
+mkdir -p "$REPO/.run/eventlog"
+rc=0
+dotnet build Lannera.Afx.slnx -nologo -v q || exit 1
+bash scripts/services.sh start example/App_Data/security-seed.sql || rc=1
+[ $rc -eq 0 ] && { dotnet test Lannera.Afx.slnx --no-build -nologo || rc=1; }
+bash scripts/services.sh stop
+exit $rc
