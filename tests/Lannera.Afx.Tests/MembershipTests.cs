@@ -1,5 +1,3 @@
-using System.IO;
-using System.Security.Principal;
 using System.Web;
 using System.Web.Configuration;
 using System.Web.Security;
@@ -14,21 +12,9 @@ namespace Lannera.Afx.Tests
     /// </summary>
     public class MembershipTests
     {
-        static MembershipTests()
-        {
-            // ASP.NET's configuration is read before a request exists, as in a hosted site.
-            System.AppDomain.CurrentDomain.SetData(".appPath", System.AppDomain.CurrentDomain.BaseDirectory);
-            System.AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            Membership.Provider.GetType();
-            FormsAuthentication.Initialize();
-        }
-
         public MembershipTests()
         {
-            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(new StringWriter()))
-            {
-                User = new GenericPrincipal(new GenericIdentity(""), null)
-            };
+            SecurityDatabase.NewRequest();
         }
 
         private static string AuthCookie

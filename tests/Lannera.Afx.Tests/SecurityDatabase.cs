@@ -1,4 +1,9 @@
+using System;
 using System.Configuration;
+using System.IO;
+using System.Security.Principal;
+using System.Web;
+using System.Web.Security;
 using System.Data;
 using Lannera.Afx.ComponentModel;
 using Xunit;
@@ -16,6 +21,27 @@ namespace Lannera.Afx.Tests
         public static string ConnectionString
         {
             get { return ConfigurationManager.ConnectionStrings["Security"].ConnectionString; }
+        }
+
+        /// <summary>
+        /// Gives the test a request of its own, after ASP.NET's configuration has been read as a
+        /// hosted site reads it: before any request, with the application at "/".
+        /// </summary>
+        public static void NewRequest()
+        {
+            if (HttpRuntime.AppDomainAppVirtualPath == null)
+            {
+                HttpContext.Current = null;
+                AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+                AppDomain.CurrentDomain.SetData(".appVPath", "/");
+                Membership.Provider.GetType();
+                FormsAuthentication.Initialize();
+            }
+
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(new StringWriter()))
+            {
+                User = new GenericPrincipal(new GenericIdentity(""), null)
+            };
         }
 
         public static int Execute(string sql)
