@@ -95,7 +95,8 @@ namespace Lannera.Afx.Security
 
             var encTicket = FormsAuthentication.Encrypt(tkt);
 
-            FormsAuthentication.SetAuthCookie(userName, persistent);
+            cookie.Value = encTicket;
+            HttpContext.Current.Response.Cookies.Add(cookie);
         }
 
         /// <summary>

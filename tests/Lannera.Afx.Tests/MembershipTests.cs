@@ -28,7 +28,9 @@ namespace Lannera.Afx.Tests
             Assert.False(DomainAuthenticationProvider.ValidateUser("bob@example.local", "wrong", false));
             Assert.False(DomainAuthenticationProvider.ValidateUser("nobody@example.local", "Secret#42", false));
             Assert.True(DomainAuthenticationProvider.ValidateUser("bob@example.local", "Secret#42", false));
-            Assert.Equal("bob@example.local", FormsAuthentication.Decrypt(AuthCookie).Name);
+            var ticket = FormsAuthentication.Decrypt(AuthCookie);
+            Assert.Equal("bob@example.local", ticket.Name);
+            Assert.Equal("AuthType=Forms", ticket.UserData);
             Assert.Equal(2, DomainAuthenticationProvider.GetUserID("bob@example.local"));
         }
 
