@@ -2,10 +2,10 @@
 # Starts/stops the example site (example/) in its real host: fastcgi-mono-server4 behind nginx.
 # Usage: scripts/site.sh start | stop
 #   start: builds the site, starts MariaDB and the SQL Server stand-in (scripts/services.sh, with the
-#          seeds) unless the stand-in is already running, starts fastcgi-mono-server4 on
+#          seeds) unless the stand-in is already running (then example/App_Data/example.sql must
+#          have been loaded with them), starts fastcgi-mono-server4 on
 #          127.0.0.1:9088 and nginx on 127.0.0.1:8088, waits for the site and prints its address.
-#   stop:  stops nginx and fastcgi-mono-server4. The databases are left running: stop them with
-#          scripts/services.sh stop.
+#   stop:  stops nginx, fastcgi-mono-server4, the stand-in and MariaDB by their process IDs.
 # Pids, logs and temporary files go under .run/site/.
 set -u
 REPO="$(cd "$(dirname "$0")/.." && pwd)"
@@ -78,6 +78,6 @@ CONF
 
 case "${1:-}" in
     start) start ;;
-    stop) stop_pid nginx; stop_pid fastcgi ;;
+    stop) stop_pid nginx; stop_pid fastcgi; bash "$REPO/scripts/services.sh" stop ;;
     *) echo "usage: $0 start | stop" >&2; exit 2 ;;
 esac

@@ -8,7 +8,8 @@ export MONO_EVENTLOG_TYPE="local:$REPO/.run/eventlog"
 mkdir -p "$REPO/.run/eventlog"
 rc=0
 dotnet build Lannera.Afx.slnx -nologo -v q || exit 1
-bash scripts/services.sh start example/App_Data/security-seed.sql || rc=1
+bash scripts/services.sh start example/App_Data/security-seed.sql example/App_Data/example.sql || rc=1
+[ $rc -eq 0 ] && { bash scripts/site.sh start || rc=1; }
 [ $rc -eq 0 ] && { dotnet test Lannera.Afx.slnx --no-build -nologo || rc=1; }
-bash scripts/services.sh stop
+bash scripts/site.sh stop
 exit $rc

@@ -32,8 +32,7 @@ namespace Lannera.Afx.Tests
             if (HttpRuntime.AppDomainAppVirtualPath == null)
             {
                 HttpContext.Current = null;
-                AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
-                AppDomain.CurrentDomain.SetData(".appVPath", "/");
+                UseApplicationPath();
                 Membership.Provider.GetType();
                 FormsAuthentication.Initialize();
             }
@@ -42,6 +41,16 @@ namespace Lannera.Afx.Tests
             {
                 User = new GenericPrincipal(new GenericIdentity(""), null)
             };
+        }
+
+        /// <summary>
+        /// Outside a hosted site, System.Web's configuration (and EF behind it) needs an
+        /// application path: the tests' folder, at "/".
+        /// </summary>
+        public static void UseApplicationPath()
+        {
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
         }
 
         public static int Execute(string sql)

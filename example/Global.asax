@@ -1,0 +1,1 @@
+<%@ Application Inherits="Lannera.Afx.Example.Global" Language="C#" %>
