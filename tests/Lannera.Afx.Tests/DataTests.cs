@@ -112,7 +112,7 @@ namespace Lannera.Afx.Tests
         }
 
         [Fact]
-        public void WebAddressAnswersOk()
+        public async Task WebAddressAnswersOk()
         {
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:18765/");
@@ -132,7 +132,7 @@ namespace Lannera.Afx.Tests
                 Assert.True(Connection.TryConnect(5, "http://127.0.0.1:18765/ok", 0, null, null, null, out message), message);
                 Assert.False(Connection.TryConnect(5, "http://127.0.0.1:18765/missing", 0, null, null, null, out message));
                 Assert.StartsWith("Connection Failed - ", message);
-                Assert.True(serve.Wait(10000));
+                await serve;
             }
             finally
             {
