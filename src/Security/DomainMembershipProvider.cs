@@ -139,7 +139,7 @@ namespace Lannera.Afx.Security
         {
             using (var table = Execute(cmd => cmd.FetchDataTable(), PrGetCredentials, "@UserName", userName))
             {
-                if (table.Rows.Count == 0 || credentials == null)
+                if (table.Rows.Count == 0)
                     return false;
 
                 var row = table.Rows[0];
