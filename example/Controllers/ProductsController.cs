@@ -30,7 +30,8 @@ namespace Lannera.Afx.Example.Controllers
         [HttpPost]
         public ActionResult Save(Product product)
         {
-            Database.Save(product);
+            if (ModelState.IsValid)
+                Database.Save(product);
             return RedirectToAction("Index");
         }
 

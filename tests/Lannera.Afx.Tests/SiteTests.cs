@@ -147,12 +147,13 @@ namespace Lannera.Afx.Tests
         }
 
         [Fact]
-        public void SavedPriceDropsGroupSeparators()
+        public void SavedPriceDropsGroupSeparatorsAndTextIsNotSaved()
         {
             var cookies = SignInAda();
             try
             {
                 Send(cookies, "Products/Save", "ProductID=25&Name=Yoke&Price=" + HttpUtility.UrlEncode("1,234.50"));
+                Assert.Equal("/", Send(cookies, "Products/Save", "ProductID=25&Name=Yoke&Price=abc").Location);
 
                 Assert.Contains("\"Price\":1234.50", Send(cookies, "Products/Get/25", "").Body);
             }
@@ -162,12 +163,45 @@ namespace Lannera.Afx.Tests
             }
         }
 
-        [Fact]
-        public void DecimalBinderReadsNaNAsZero()
+        private static ModelBindingContext DecimalBinding(Type type, string value)
         {
-            var binding = new ModelBindingContext { ModelName = "Price", ValueProvider = new NameValueCollectionValueProvider(new NameValueCollection { { "Price", "NaN" } }, CultureInfo.InvariantCulture) };
+            var form = new NameValueCollection();
+            if (value != null)
+                form.Add("Price", value);
+            return new ModelBindingContext { ModelName = "Price", ModelMetadata = ModelMetadataProviders.Current.GetMetadataForType(null, type), ValueProvider = new NameValueCollectionValueProvider(form, CultureInfo.InvariantCulture) };
+        }
 
-            Assert.Equal(0M, new DecimalModelBinder().BindModel(new ControllerContext(), binding));
+        private static object BindDecimal(Type type, string value)
+        {
+            return new DecimalModelBinder().BindModel(new ControllerContext(), DecimalBinding(type, value));
+        }
+
+        [Fact]
+        public void DecimalBinderReadsNaNAndNoValueAsZeroOrNull()
+        {
+            Assert.Equal(0M, BindDecimal(typeof(decimal), "NaN"));
+            Assert.Equal(0M, BindDecimal(typeof(decimal), null));
+            Assert.Null(BindDecimal(typeof(decimal?), null));
+            Assert.Null(BindDecimal(typeof(decimal?), ""));
+        }
+
+        [Fact]
+        public void DecimalBinderReadsTheCulturesSeparatorsAndReportsText()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(1234.5M, BindDecimal(typeof(decimal), "1.234,5"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+
+            var binding = DecimalBinding(typeof(decimal), "abc");
+            Assert.Null(new DecimalModelBinder().BindModel(new ControllerContext(), binding));
+            Assert.False(binding.ModelState.IsValidField("Price"));
         }
 
         [Fact]
