@@ -19,6 +19,7 @@ namespace Lannera.Afx.Example.Models
         }
 
         public virtual DbSet<Product> Products { get; set; }
+        public virtual DbSet<Stock> Stocks { get; set; }
     }
 
     public class Product
@@ -26,6 +27,13 @@ namespace Lannera.Afx.Example.Models
         public int ProductID { get; set; }
         public string Name { get; set; }
         public decimal Price { get; set; }
+    }
+
+    public class Stock
+    {
+        public int ProductID { get; set; }
+        public string Store { get; set; }
+        public int Quantity { get; set; }
     }
 
     public class ExampleDatabase : Lannera.Afx.ComponentModel.Database<ExampleEntities>

@@ -49,14 +49,13 @@ namespace Lannera.Afx.ComponentModel {
             var dbset = this.GetDbSet<TEntity>();
             var target = this.Context.Entry(entity);
             // Returns null when the metadata workspace holds no entity types, and an empty array
-            // when no type named "Model." plus the runtime type name exists; keys[0] below then
+            // when no type named "Model." plus the runtime type name exists; Find below then
             // throws either way.
             var keys = this.GetKeyMembers(entity);
 
             var context = (DbContext)this.Context;
-            // Only the first key member is used, so for a composite key Find gets one value and
-            // the match is not by full key.
-            var model = this.GetByID<TEntity>(target.Property(keys[0]).CurrentValue);
+            // Every key member's value is passed, in key order, so a composite key matches by full key.
+            var model = dbset.Find(keys.Select(k => target.Property(k).CurrentValue).ToArray());
 
             // When no stored row matches, a new instance from the set is added and then filled, so
             // this call both inserts and updates.

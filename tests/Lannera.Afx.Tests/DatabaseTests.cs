@@ -22,6 +22,7 @@ namespace Lannera.Afx.Tests
         public void Dispose()
         {
             _db.Context.Database.ExecuteSqlCommand("DELETE FROM Products WHERE ProductID > 25");
+            _db.Context.Database.ExecuteSqlCommand("DELETE FROM Stock");
             _db.Dispose();
         }
 
@@ -83,6 +84,17 @@ namespace Lannera.Afx.Tests
             _db.Save(new Product { ProductID = id, Name = "Zither", Price = 85M });
 
             Assert.Equal(85M, Read(id).Price);
+        }
+
+        [Fact]
+        public void SaveOfAnEntityMatchesEveryMemberOfACompositeKey()
+        {
+            _db.Save(new Stock { ProductID = 1, Store = "North", Quantity = 5 });
+            _db.Save(new Stock { ProductID = 1, Store = "South", Quantity = 2 });
+            _db.Save(new Stock { ProductID = 1, Store = "North", Quantity = 7 });
+
+            using (var db = new ExampleDatabase())
+                Assert.Equal(new[] { "North 7", "South 2" }, db.Get<Stock>(orderBy: q => q.OrderBy(s => s.Store)).Select(s => s.Store + " " + s.Quantity));
         }
 
         [Fact]
