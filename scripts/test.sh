@@ -10,6 +10,7 @@ rc=0
 dotnet build Lannera.Afx.slnx -nologo -v q || exit 1
 bash scripts/services.sh start example/App_Data/security-seed.sql example/App_Data/example.sql || rc=1
 [ $rc -eq 0 ] && { bash scripts/site.sh start || rc=1; }
-[ $rc -eq 0 ] && { dotnet test Lannera.Afx.slnx --no-build -nologo || rc=1; }
+# A zone with daylight-saving time, so that dates on either side of a change can be told apart.
+[ $rc -eq 0 ] && { TZ=Europe/Oslo dotnet test Lannera.Afx.slnx --no-build -nologo || rc=1; }
 bash scripts/site.sh stop
 exit $rc

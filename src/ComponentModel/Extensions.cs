@@ -598,9 +598,7 @@ namespace Lannera.Afx.ComponentModel
 
         public static IEnumerable<XElement> Children(this XContainer e, string localName)
         {
-            // "//" searches all descendants of the document, not just direct children, unlike
-            // Child.
-            return System.Xml.XPath.Extensions.XPathSelectElements(e, string.Format("//*[local-name()='{0}']", localName));
+            return System.Xml.XPath.Extensions.XPathSelectElements(e, string.Format("./*[local-name()='{0}']", localName));
         }
 
         public static bool ToBoolean(this XElement e, bool defaultValue)
@@ -716,9 +714,8 @@ namespace Lannera.Afx.ComponentModel
             string timePortion = regexDateMatch.ToString().Replace(@"\/Date(", "").Replace(@")\/", "");
             string jsonDateString = @"""\/Date(" + timePortion + @")\/""";
             var date = (DateTime)Serializer.Deserialize(jsonDateString, typeof(DateTime));
-            // Deserialization yields UTC. The offset is taken at the current moment, so dates on
-            // the other side of a daylight-saving change shift by one hour.
-            date = date.AddMinutes(TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).TotalMinutes);
+            // Deserialization yields UTC; it is shown at the local offset of that date.
+            date = date.ToLocalTime();
             // The output uses the current culture's default date format.
             return date.ToString();
         }

@@ -51,13 +51,14 @@ namespace Lannera.Afx.Tests
         }
 
         [Fact]
-        public void ChildMatchesLocalNameAndChildrenSearchTheDocument()
+        public void ChildAndChildrenMatchTheLocalNameOfDirectChildren()
         {
             var root = XDocument.Parse("<r xmlns:p='urn:p'><p:item id='1'><item id='2' /></p:item><item id='3' /></r>").Root;
 
             Assert.Equal("1", root.Child("item").Attribute("id").Value);
             Assert.Null(root.Child("none"));
-            Assert.Equal(new[] { "1", "2", "3" }, root.Child("item").Children("item").Select(e => e.Attribute("id").Value));
+            Assert.Equal(new[] { "1", "3" }, root.Children("item").Select(e => e.Attribute("id").Value));
+            Assert.Equal(new[] { "2" }, root.Child("item").Children("item").Select(e => e.Attribute("id").Value));
         }
 
         [Fact]
@@ -222,12 +223,15 @@ namespace Lannera.Afx.Tests
         public void JsonOptions()
         {
             var date = new DateTime(2020, 1, 2, 3, 4, 5, DateTimeKind.Utc);
-            var local = date.AddMinutes(TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).TotalMinutes).ToString();
+            var local = date.ToLocalTime().ToString();
             var data = new { D = date, S = @"x\y" };
+            var summer = new DateTime(2020, 7, 2, 3, 4, 5, DateTimeKind.Utc);
 
             Assert.Equal(@"{""D"":""\/Date(1577934245000)\/"",""S"":""x\\y""}", data.ToJson());
             Assert.Equal(@"{""D"":""" + local + @""",""S"":""x\\y""}", data.ToJson(JsonSerializerOptions.FormatDateTime));
             Assert.Equal(@"{""D"":""" + local + @""",""S"":""x\\\\y""}", data.ToJson(JsonSerializerOptions.All));
+            // scripts/test.sh runs the tests in a zone with daylight-saving time
+            Assert.Equal(@"""" + summer.ToLocalTime() + @"""", summer.ToJson(JsonSerializerOptions.FormatDateTime));
             Assert.Equal(@"""say ""hi""""", "say \"hi\"".ToJson(JsonSerializerOptions.EscapeDoubleSlashQuotes));
         }
 
