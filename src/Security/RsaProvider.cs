@@ -61,7 +61,7 @@ namespace Lannera.Afx.Security
 
         public static string CreateKeys(out byte[] publicKey, out byte[] privateKey)
         {
-            var algorithm = new RSACryptoServiceProvider();
+            var algorithm = new RSACryptoServiceProvider(2048);
             publicKey = algorithm.ExportCspBlob(false);
             privateKey = algorithm.ExportCspBlob(true);
 

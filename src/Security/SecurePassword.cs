@@ -10,8 +10,8 @@ namespace Lannera.Afx.Security
         // Hash the plain text string
         public static string Hash(string password)
         {
-            var algorithm = new SHA1Managed();
-            return Convert.ToBase64String(algorithm.ComputeHash(Encoding.UTF8.GetBytes(password)));
+            using (var algorithm = new SHA1Managed())
+                return Convert.ToBase64String(algorithm.ComputeHash(Encoding.UTF8.GetBytes(password)));
         }
 
         public static string Hash(string password, string salt)

@@ -13,6 +13,7 @@ namespace Lannera.Afx.Tests
         {
             RsaProvider.CreateKeys(out byte[] publicKey, out byte[] privateKey);
             var data = Encoding.UTF8.GetBytes("secret");
+            Assert.Equal(2048, RsaProvider.GetKeyAlgorithm(privateKey).KeySize);
 
             var cipher = RsaProvider.Encrypt(publicKey, data);
 
