@@ -42,7 +42,7 @@ namespace Lannera.Afx.Admin
                 {
                     Profile = this.Profile,
                     ControllerName = controllerName,
-                    DataList = Pagenize(dataList),
+                    DataList = Paginate(dataList),
                     Lookups = controller.GetLookups(),
                     DefaultModel = model,
                     PageNumber = PageNumber,
@@ -57,7 +57,7 @@ namespace Lannera.Afx.Admin
         /// Returns only the rows of the requested page; with rowLimit 20 and page 2 it keeps rows
         /// 40 to 59. Without a positive limit the full list is returned.
         /// </summary>
-        private dynamic Pagenize(IEnumerable<dynamic> list)
+        private dynamic Paginate(IEnumerable<dynamic> list)
         {
             if (list == null) return list;
             int? rowLimit = RowLimit;
@@ -118,14 +118,13 @@ namespace Lannera.Afx.Admin
             {
             }
 
-            var dataList = ((IAdminController)ControllerContext.Controller).GetDataList(new Dictionary<string, object>());
-            return dataList;
+            return ((IAdminController)ControllerContext.Controller).GetDataList(new Dictionary<string, object>());
         }
 
         protected TDatabase Database { get; private set; }
 
         /// <summary>
-        /// Gets the numberber of the page to render.
+        /// Gets the number of the page to render.
         /// </summary>
         public int? PageNumber
         {
@@ -175,7 +174,7 @@ namespace Lannera.Afx.Admin
                 // Counted before paging so the client gets the total row count as well as the
                 // page.
                 int totalCount = dataList.Count();
-                return Json(new { success, totalCount, data = (IEnumerable<dynamic>)Pagenize(dataList) });
+                return Json(new { success, totalCount, data = (IEnumerable<dynamic>)Paginate(dataList) });
             }
             catch (Exception err)
             {
