@@ -53,7 +53,6 @@ namespace Lannera.Afx.ComponentModel {
             // throws either way.
             var keys = this.GetKeyMembers(entity);
 
-            var context = (DbContext)this.Context;
             // Every key member's value is passed, in key order, so a composite key matches by full key.
             var model = dbset.Find(keys.Select(k => target.Property(k).CurrentValue).ToArray());
 
@@ -62,7 +61,7 @@ namespace Lannera.Afx.ComponentModel {
             if (model == null)
                 model = dbset.Add(dbset.Create());
 
-            var current = context.Entry(model);
+            var current = this.Context.Entry(model);
             // Copies scalar values from the passed entity onto the tracked one; the passed entity
             // itself is not added to the set.
             current.CurrentValues.SetValues(entity);
@@ -74,29 +73,29 @@ namespace Lannera.Afx.ComponentModel {
             var type = value.GetType();
             // Starts as Modified and becomes Added only when Find returns nothing, so the state
             // set below matches whether a row was found.
-            var entity = EntityState.Modified;
-            DbEntityEntry source = ((DbContext)Context).Entry(value);
+            var state = EntityState.Modified;
+            DbEntityEntry source = Context.Entry(value);
 
             if (source == null)
                 throw new Exception("Error occured while accessing current entry.");
 
             try {
-                object model = ((DbContext)Context).Set(type).Find(primaryId);
+                object model = Context.Set(type).Find(primaryId);
 
                 if (model == null) {
-                    entity = EntityState.Added;
+                    state = EntityState.Added;
 
-                    model = ((DbContext)Context).Set(type).Create();
-                    ((DbContext)Context).Set(type).Add(model);
+                    model = Context.Set(type).Create();
+                    Context.Set(type).Add(model);
                 }
 
-                var target = ((DbContext)Context).Entry(model);
+                var target = Context.Entry(model);
                 // Copies every property by name from the source entry, so the value passed in must
                 // expose each property of the found type.
                 foreach (var name in target.CurrentValues.PropertyNames)
                     target.Property(name).CurrentValue = source.Property(name).CurrentValue;
 
-                target.State = entity;
+                target.State = state;
                 Context.SaveChanges();
             } catch (Exception x) {
                 // Logs only the inner message when the outer message points to an inner exception;
