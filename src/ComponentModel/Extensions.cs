@@ -118,9 +118,7 @@ namespace Lannera.Afx.ComponentModel
 
             // Enum members are the literal (const) fields. The instance value__ field is excluded.
             // The values are boxed enum values in declaration order.
-            var enumValues = (from field in enumType.GetFields() where field.IsLiteral select field.GetValue(enumType)).ToList();
-
-            return enumValues;
+            return (from field in enumType.GetFields() where field.IsLiteral select field.GetValue(enumType)).ToList();
         }
 
         #endregion
@@ -334,8 +332,7 @@ namespace Lannera.Afx.ComponentModel
             // Enum.Parse throws on that.
             if (type.IsSubclassOf(typeof(Enum)))
             {
-                string s = ToStringSafe(obj);
-                return ToEnum(s, type);
+                return ToEnum(ToStringSafe(obj), type);
             }
             if (type == typeof(bool))
             {
@@ -347,8 +344,7 @@ namespace Lannera.Afx.ComponentModel
             }
             if (type == typeof(DateTime))
             {
-                var i = ToDateTime(obj);
-                return i ?? DateTime.MinValue;
+                return ToDateTime(obj) ?? DateTime.MinValue;
             }
             if (type == typeof(byte?))
             {
@@ -356,8 +352,7 @@ namespace Lannera.Afx.ComponentModel
             }
             if (type == typeof(byte))
             {
-                var i = ToByte(obj);
-                return i ?? (byte)0;
+                return ToByte(obj) ?? (byte)0;
             }
             if (type == typeof(short?))
             {
@@ -365,8 +360,7 @@ namespace Lannera.Afx.ComponentModel
             }
             if (type == typeof(short))
             {
-                var i = ToInt16(obj);
-                return i ?? (short)0;
+                return ToInt16(obj) ?? (short)0;
             }
             if (type == typeof(int?))
             {
@@ -374,8 +368,7 @@ namespace Lannera.Afx.ComponentModel
             }
             if (type == typeof(int))
             {
-                var i = ToInt32(obj);
-                return i ?? 0;
+                return ToInt32(obj) ?? 0;
             }
             if (type == typeof(long?))
             {
@@ -383,8 +376,7 @@ namespace Lannera.Afx.ComponentModel
             }
             if (type == typeof(long))
             {
-                var i = ToInt64(obj);
-                return i ?? 0;
+                return ToInt64(obj) ?? 0;
             }
             if (type == typeof(float?))
             {
@@ -392,8 +384,7 @@ namespace Lannera.Afx.ComponentModel
             }
             if (type == typeof(float))
             {
-                var i = ToFloat(obj);
-                return i ?? 0;
+                return ToFloat(obj) ?? 0;
             }
             if (type == typeof(double?))
             {
@@ -401,8 +392,7 @@ namespace Lannera.Afx.ComponentModel
             }
             if (type == typeof(double))
             {
-                var i = ToDouble(obj);
-                return i ?? 0;
+                return ToDouble(obj) ?? 0;
             }
             if (type == typeof(decimal?))
             {
@@ -410,8 +400,7 @@ namespace Lannera.Afx.ComponentModel
             }
             if (type == typeof(decimal))
             {
-                var i = ToDecimal(obj);
-                return i ?? decimal.Zero;
+                return ToDecimal(obj) ?? decimal.Zero;
             }
             // All remaining types fall through to Convert with the invariant culture. Unlike the
             // branches above, this one can throw.
