@@ -50,9 +50,9 @@ namespace Lannera.Afx.Mvc
             if (!string.IsNullOrEmpty(routeIgnores))
             {
                 // Comma-separated list; empty entries from stray commas are skipped.
-                foreach (var ignore in this.ExternalRouteIgnores.Split(",".ToCharArray()).Where(s => !string.IsNullOrEmpty(s)))
+                foreach (var ignore in routeIgnores.Split(",".ToCharArray()).Where(s => !string.IsNullOrEmpty(s)))
                 {
-                    routes.IgnoreRoute(string.Format("{0}", ignore));
+                    routes.IgnoreRoute(ignore);
                 }
             }
         }
