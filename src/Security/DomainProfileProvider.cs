@@ -131,34 +131,31 @@ namespace Lannera.Afx.Security
                                                 var nvc = new System.Collections.Specialized.NameValueCollection();
                                                 foreach (var ele in XElement.Parse(reader[i].ToString()).Elements())
                                                 {
-                                                    XElement tempEle = XElement.Parse(ele.ToString());
-                                                    XElement first = tempEle.FirstNode as XElement;
-                                                    XElement last = tempEle.LastNode as XElement;
+                                                    XElement first = ele.FirstNode as XElement;
+                                                    XElement last = ele.LastNode as XElement;
                                                     nvc.Add(first.Value, last.Value);
                                                 }
                                                 currentValue.PropertyValue = nvc;
                                             }
                                             else if (name == "WorkflowBuddies")
                                             {
-                                                var pfx = new List<KeyValuePair<long, long>>();
+                                                var buddies = new List<KeyValuePair<long, long>>();
                                                 foreach (var ele in XElement.Parse(reader[i].ToString()).Elements())
                                                 {
-                                                    XElement tempEle = XElement.Parse(ele.ToString());
-                                                    XElement first = tempEle.FirstNode as XElement;
-                                                    XElement last = tempEle.LastNode as XElement;
-                                                    pfx.Add(new KeyValuePair<long, long>(Convert.ToInt64(first.Value), Convert.ToInt64(last.Value)));
+                                                    XElement first = ele.FirstNode as XElement;
+                                                    XElement last = ele.LastNode as XElement;
+                                                    buddies.Add(new KeyValuePair<long, long>(Convert.ToInt64(first.Value), Convert.ToInt64(last.Value)));
                                                 }
-                                                currentValue.PropertyValue = pfx;
+                                                currentValue.PropertyValue = buddies;
                                             }
                                             else if (name == "Securables")
                                             {
                                                 currentValue.PropertyValue =
-                                                    XElement.Parse(reader[i].ToString()).Elements()
-                                                    .Select(e => e)
-                                                    .Select(secElem => new { secElem, secID = secElem.Element("SecurableID").Value })
-                                                    .Select(a => new { a, canRead = a.secElem.Element("CanRead").Value })
-                                                    .Select(a => new { a, canEdit = a.a.secElem.Element("CanEdit").Value })
-                                                    .Select(a => new UserProfile.Securable() { SecurableID = long.Parse(a.a.a.secID), CanRead = a.a.canRead == "1" ? true : false, CanEdit = a.canEdit == "1" ? true : false });
+                                                    from secElem in XElement.Parse(reader[i].ToString()).Elements()
+                                                    let secID = secElem.Element("SecurableID").Value
+                                                    let canRead = secElem.Element("CanRead").Value
+                                                    let canEdit = secElem.Element("CanEdit").Value
+                                                    select new UserProfile.Securable { SecurableID = long.Parse(secID), CanRead = canRead == "1", CanEdit = canEdit == "1" };
                                             }
                                             else if (name == "Roles")
                                             {
