@@ -232,8 +232,6 @@ namespace Lannera.Afx.Security
                     var feature = new FeatureSet();
                     var template = new Template();
 
-                    EnumerableRowCollection<DataRow> userRows = dt.AsEnumerable();
-
                     feature.DeSerialize(buffer);
 
                     // Check first if we're dealing with user's profile or device fingerprint login code

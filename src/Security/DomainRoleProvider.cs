@@ -47,7 +47,6 @@ namespace Lannera.Afx.Security
 
         public override void RemoveUsersFromRoles(string[] usernames, string[] rolenames)
         {
-            return;
         }
 
         public override void Initialize(string name, NameValueCollection config)
@@ -182,8 +181,7 @@ namespace Lannera.Afx.Security
                         cmd.Parameters.AddWithValue("@UserName", userName);
                         cmd.Parameters.AddWithValue("@AuthMode", DomainAuthenticationProvider.AuthenticationMode.ToString());
                         cmd.Connection.Open();
-                        var result = cmd.ExecuteScalar().ToBoolean();
-                        return result;
+                        return cmd.ExecuteScalar().ToBoolean();
                     }
                 }
             }
@@ -211,8 +209,7 @@ namespace Lannera.Afx.Security
                         cmd.Parameters.AddWithValue("@AppName", ApplicationName);
                         cmd.Parameters.AddWithValue("@RoleName", roleName);
                         cmd.Connection.Open();
-                        var result = cmd.ExecuteScalar().ToBoolean();
-                        return result;
+                        return cmd.ExecuteScalar().ToBoolean();
                     }
                 }
             }

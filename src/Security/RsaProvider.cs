@@ -9,10 +9,10 @@ namespace Lannera.Afx.Security
     {
         public static RSACryptoServiceProvider GetKeyAlgorithm(byte[] keyBlob)
         {
-            var publicKey = new RSACryptoServiceProvider();
-            publicKey.ImportCspBlob(keyBlob);
+            var algorithm = new RSACryptoServiceProvider();
+            algorithm.ImportCspBlob(keyBlob);
 
-            return publicKey;
+            return algorithm;
         }
 
         public static RSACryptoServiceProvider GetKeyAlgorithm(string keyXml)
@@ -66,16 +66,16 @@ namespace Lannera.Afx.Security
             privateKey = algorithm.ExportCspBlob(true);
 
             // We can decrypt with the private key from this string.  
-            // We can also encypt using an algorithm initialised with this keystring.  
+            // We can also encrypt using an algorithm initialised with this keystring.  
 
             return ExportParameters(algorithm, true);
         }
 
         public static string CreateKeys(out string publicKey, out string privateKey)
         {
-            var result = CreateKeys(out byte[] _publicKey, out byte[] _privateKey);
-            publicKey = Convert.ToBase64String(_publicKey);
-            privateKey = Convert.ToBase64String(_privateKey);
+            var result = CreateKeys(out byte[] publicKeyBlob, out byte[] privateKeyBlob);
+            publicKey = Convert.ToBase64String(publicKeyBlob);
+            privateKey = Convert.ToBase64String(privateKeyBlob);
 
             return result;
         }
