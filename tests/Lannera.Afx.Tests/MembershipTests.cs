@@ -7,7 +7,7 @@ using Xunit;
 namespace Lannera.Afx.Tests
 {
     /// <summary>
-    /// Sign-in jobs through DomainAuthenticationProvider and the configured DomainMembershipProvider,
+    /// Sign-in through DomainAuthenticationProvider and the configured DomainMembershipProvider,
     /// on the SQL Server stand-in with the example seed (scripts/test.sh).
     /// </summary>
     public class MembershipTests
